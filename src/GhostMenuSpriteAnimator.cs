@@ -52,7 +52,14 @@ public class GhostMenuSpriteAnimator : MonoBehaviour
             return;
         }
 
-        currentFacing = GhostMovementAnimator.GetFacing(moveDir);
+        GhostMovementAnimator.Facing facing = GhostMovementAnimator.GetFacing(moveDir);
+        // A new facing restarts its walk set, so a shorter set is never indexed past its end.
+        if (facing != currentFacing)
+        {
+            frameIndex = 0;
+        }
+
+        currentFacing = facing;
         Sprite[] frames = sprites.GetWalk(currentFacing);
 
         if (frames == null || frames.Length == 0)
@@ -73,8 +80,6 @@ public class GhostMenuSpriteAnimator : MonoBehaviour
             frameIndex = (frameIndex + 1) % frames.Length;
         }
 
-        // frameIndex is not reset when facing changes, so a shorter walk set can be indexed past
-        // its end.
         image.sprite = frames[frameIndex];
     }
 

@@ -60,8 +60,7 @@ public class PerkData : ScriptableObject
 
     /// <summary>
     /// Order is fixed: stat lines first, then weapon, then special effect. An all-stats bonus hides
-    /// the individual modifier lines. A negative bonus still gets a "+" prefix before its minus
-    /// sign, e.g. "+-10%".
+    /// the individual modifier lines. A negative bonus keeps only its own minus sign, e.g. "-10%".
     /// </summary>
     public DescriptionLine[] GetDescriptionEntries()
     {
@@ -69,8 +68,9 @@ public class PerkData : ScriptableObject
 
         if (HasAllStatsBonus)
         {
+            string sign = allStatsPercent >= 0f ? "+" : string.Empty;
             lines.Add(new DescriptionLine(
-                $"+{allStatsPercent:0.#}% ко всем статам",
+                $"{sign}{allStatsPercent:0.#}% ко всем статам",
                 allStatsPercent > 0f));
         }
         else if (modifiers != null)

@@ -88,7 +88,7 @@ public class PerkRarityConfig : ScriptableObject
 
         // Each entry's weight is subtracted in array order until the roll reaches zero or below,
         // so array order decides which entry an exact boundary value lands on.
-        float roll = Random.Range(0f, totalWeight);
+        float roll = UnityEngine.Random.Range(0f, totalWeight);
         foreach (RarityEntry entry in entries)
         {
             if (entry == null)
