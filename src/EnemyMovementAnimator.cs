@@ -1,4 +1,5 @@
 using UnityEngine;
+using Facing = GhostMovementAnimator.Facing;
 
 /// <summary>
 /// Drives the directional states of an ordinary enemy with the same facing rules as
@@ -8,13 +9,8 @@ using UnityEngine;
 [RequireComponent(typeof(Animator), typeof(Rigidbody2D))]
 public class EnemyMovementAnimator : MonoBehaviour
 {
-    /// <summary>
-    /// The member names double as the state name suffixes, as in "Walk_Left".
-    /// </summary>
-    private enum Facing { Down, Up, Left, Right }
-
-    // State hashes are built once, indexed by Facing, so Update plays states without building
-    // strings every frame.
+    // State hashes are built once, indexed by Facing, whose member names double as the state name
+    // suffixes ("Walk_Left"), so Update plays states without building strings every frame.
     private static readonly int[] IdleStates = BuildStateHashes("Idle_");
     private static readonly int[] WalkStates = BuildStateHashes("Walk_");
     private static readonly int[] AttackStates = BuildStateHashes("Attack_");
@@ -78,7 +74,9 @@ public class EnemyMovementAnimator : MonoBehaviour
         bool isMoving = velocity.sqrMagnitude > moveThresholdSqr;
         // The focus direction wins over velocity; with neither, the last facing is kept.
         Vector2 facingSource = focusDirection.sqrMagnitude > moveThresholdSqr ? focusDirection : velocity;
-        Facing nextFacing = facingSource.sqrMagnitude > moveThresholdSqr ? GetFacing(facingSource) : facing;
+        Facing nextFacing = facingSource.sqrMagnitude > moveThresholdSqr
+            ? GhostMovementAnimator.GetFacing(facingSource)
+            : facing;
 
         // An attack stays on screen until the enemy moves or turns; otherwise the idle state would
         // replace it on the very next frame.
@@ -104,7 +102,7 @@ public class EnemyMovementAnimator : MonoBehaviour
 
         focusDirection = toPlayer;
         bool pathTurnsAway = followPath && velocity.sqrMagnitude > moveThresholdSqr &&
-                             GetFacing(velocity) != GetFacing(toPlayer);
+                             GhostMovementAnimator.GetFacing(velocity) != GhostMovementAnimator.GetFacing(toPlayer);
         // While the path heads another way than the player, only the player's dominant axis is
         // kept, so the sprite looks toward the player instead of flipping at each path turn.
         if (pathTurnsAway)
@@ -124,7 +122,7 @@ public class EnemyMovementAnimator : MonoBehaviour
     {
         if (animator == null || isDying) return;
 
-        if (direction.sqrMagnitude > moveThresholdSqr) facing = GetFacing(direction);
+        if (direction.sqrMagnitude > moveThresholdSqr) facing = GhostMovementAnimator.GetFacing(direction);
 
         isAttacking = true;
         // The attack may come right after walking, which left a walk speed behind.
@@ -162,15 +160,6 @@ public class EnemyMovementAnimator : MonoBehaviour
 
         animator.Play(stateHash, 0, 0f);
         currentStateHash = stateHash;
-    }
-
-    private static Facing GetFacing(Vector2 direction)
-    {
-        // Ties between the axes go to the vertical facings, and a zero vector gives Down.
-        if (Mathf.Abs(direction.y) >= Mathf.Abs(direction.x))
-            return direction.y > 0f ? Facing.Up : Facing.Down;
-
-        return direction.x > 0f ? Facing.Right : Facing.Left;
     }
 
     private static int[] BuildStateHashes(string prefix)

@@ -9,7 +9,7 @@ using UnityEngine;
 public static class GhostArchive
 {
     private const string FileName = "ghost_archive.json";
-    private const int MaxArchivedGhosts = 4;
+    private const int MaxArchivedGhosts = GhostArchiveSettings.MaxArchivedGhosts;
 
     private static GhostReplayCatalog catalog;
     private static bool isLoadedForSession;

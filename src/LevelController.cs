@@ -22,8 +22,8 @@ public class LevelController : MonoBehaviour
     [SerializeField] private GhostReplayCatalog ghostReplayCatalog;
     [SerializeField] private float ghostSpawnInterval = 1f;
     [SerializeField] private int maxLives = 9;
-    [SerializeField] private int maxArchivedGhosts = 4;
-    [SerializeField] private int maxSessionGhosts = 8;
+    [SerializeField] private int maxArchivedGhosts = GhostArchiveSettings.MaxArchivedGhosts;
+    [SerializeField] private int maxSessionGhosts = GhostArchiveSettings.MaxSessionGhosts;
 
     private readonly List<GhostRecording> sessionGhostRecordings = new();
     private readonly List<GhostRecording> playbackGhostRecordings = new();
