@@ -38,10 +38,6 @@ namespace UnityEngine
         [SerializeField] private List<AnimationClip> m_OriginalClips = new List<AnimationClip>();
         [SerializeField] private List<AnimationClip> m_OverrideClips = new List<AnimationClip>();
 
-        public AnimatorOverrideController()
-        {
-        }
-
         public AnimatorOverrideController(RuntimeAnimatorController controller)
         {
             runtimeAnimatorController = controller;
@@ -120,8 +116,6 @@ namespace UnityEngine
             stateHash = shortNameHash;
         }
 
-        public int shortNameHash => stateHash;
-
         public bool IsName(string name) =>
             Animator.StringToHash(name) == stateHash || Animator.StringToHash("Base Layer." + name) == stateHash;
     }
@@ -185,7 +179,6 @@ namespace UnityEngine
 
         /// <summary>Readers (tests, host): is the trigger set and not reset since.</summary>
         public bool IsTriggerSet(string name) => setTriggers.Contains(StringToHash(name));
-        public bool IsTriggerSet(int id) => setTriggers.Contains(id);
 
         /// <summary>The state of the last Play.</summary>
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>

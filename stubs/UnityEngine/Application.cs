@@ -11,12 +11,9 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Write("", message, null);
-        public static void Log(object message, Object context) => Write("", message, context);
         public static void LogWarning(object message) => Write("Warning: ", message, null);
         public static void LogWarning(object message, Object context) => Write("Warning: ", message, context);
         public static void LogError(object message) => Write("Error: ", message, null);
-        public static void LogError(object message, Object context) => Write("Error: ", message, context);
 
         private static void Write(string prefix, object message, Object context)
         {

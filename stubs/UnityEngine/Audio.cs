@@ -8,7 +8,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         [SerializeField] private int m_Samples;
-        [SerializeField] private int m_Channels = 1;
         [SerializeField] private int m_Frequency = 44100;
 
         private AudioClip()
@@ -19,7 +18,7 @@ namespace UnityEngine
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             if (frequency <= 0) throw new ArgumentException("Frequency must be positive.", nameof(frequency));
-            AudioClip clip = new AudioClip { m_Samples = lengthSamples, m_Channels = channels, m_Frequency = frequency };
+            AudioClip clip = new AudioClip { m_Samples = lengthSamples, m_Frequency = frequency };
             clip.name = name;
             return clip;
         }
@@ -29,8 +28,6 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        [SerializeField] private AudioClip m_Clip;
-        [SerializeField] private float m_Volume = 1f;
         [SerializeField] private float m_Pitch = 1f;
         [SerializeField] private bool m_Loop;
         [SerializeField] private bool m_PlayOnAwake = true;
@@ -39,11 +36,7 @@ namespace UnityEngine
 
         // Run-time state: a copy has played nothing.
         [NonSerialized] private List<(AudioClip clip, float volume, float pitch)> played = new List<(AudioClip clip, float volume, float pitch)>();
-        [NonSerialized] private bool playing;
-        [NonSerialized] private float playStartTime;
 
-        public AudioClip clip { get => m_Clip; set => m_Clip = value; }
-        public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
         public float pitch { get => m_Pitch; set => m_Pitch = value; }
         public bool loop { get => m_Loop; set => m_Loop = value; }
 
@@ -56,36 +49,16 @@ namespace UnityEngine
         /// <summary>Readers (tests, host): every (clip, volume, pitch) this source was asked to play, in order.</summary>
         public IReadOnlyList<(AudioClip clip, float volume, float pitch)> Played => played;
 
-        /// <summary>Playing since Play, until Stop or until the (non-looping) clip's length has passed in real time.</summary>
-        public bool isPlaying
-        {
-            get
-            {
-                if (!playing || m_Clip == null) return false;
-                if (m_Loop) return true;
-                float elapsed = (Time.unscaledTime - playStartTime) * Math.Abs(m_Pitch);
-                return elapsed < m_Clip.length;
-            }
-        }
-
-        public void Play()
-        {
-            if (m_Clip == null) return;
-            played.Add((m_Clip, m_Volume, m_Pitch));
-            playing = true;
-            playStartTime = Time.unscaledTime;
-        }
-
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-
-        /// <summary>Records (clip, volumeScale, pitch); a one-shot does not change clip or isPlaying.</summary>
+        /// <summary>Records (clip, volumeScale, pitch).</summary>
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null) return;
             played.Add((clip, volumeScale, m_Pitch));
         }
 
-        public void Stop() => playing = false;
+        public void Stop()
+        {
+        }
     }
 }
 
@@ -94,14 +67,5 @@ namespace UnityEngine.Audio
     /// <summary>A mixer output; only a name here.</summary>
     public class AudioMixerGroup : Object
     {
-        public AudioMixerGroup()
-        {
-        }
-
-        /// <summary>Host: a named group to route sources to.</summary>
-        public AudioMixerGroup(string name)
-        {
-            this.name = name;
-        }
     }
 }

@@ -19,12 +19,6 @@ namespace UnityEngine
 
         public int layer;
 
-        public string tag = "Untagged";
-
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, false, null)
         {
         }
@@ -62,8 +56,6 @@ namespace UnityEngine
 
         public Transform transform => (Transform)components[0];
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => activeSelfFlag;
 
         public bool activeInHierarchy
@@ -96,8 +88,6 @@ namespace UnityEngine
         /// <summary>Used by cloning, which must not send messages before the whole copy exists.</summary>
         internal void SetActiveSilently(bool value) => activeSelfFlag = value;
 
-        public bool CompareTag(string tag) => this.tag == tag;
-
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type componentType)
@@ -118,7 +108,6 @@ namespace UnityEngine
             {
                 AddIfMissing(require.m_Type0);
                 AddIfMissing(require.m_Type1);
-                AddIfMissing(require.m_Type2);
             }
             var component = (Component)Activator.CreateInstance(componentType, true);
             AttachComponent(component);

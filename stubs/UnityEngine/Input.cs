@@ -7,36 +7,18 @@ namespace UnityEngine
     /// <summary>Unity's key codes (same numeric values).</summary>
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52,
-        Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
-        A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106,
-        K = 107, L = 108, M = 109, N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116,
-        U = 117, V = 118, W = 119, X = 120, Y = 121, Z = 122,
-        Delete = 127,
+        A = 97, D = 100, R = 114, S = 115, W = 119,
         UpArrow = 273,
         DownArrow = 274,
         RightArrow = 275,
         LeftArrow = 276,
-        F1 = 282, F2 = 283, F3 = 284, F4 = 285, F5 = 286, F6 = 287,
-        F7 = 288, F8 = 289, F9 = 290, F10 = 291, F11 = 292, F12 = 293,
-        RightShift = 303,
         LeftShift = 304,
-        RightControl = 305,
-        LeftControl = 306,
-        RightAlt = 307,
-        LeftAlt = 308,
-        Mouse0 = 323, Mouse1 = 324, Mouse2 = 325, Mouse3 = 326, Mouse4 = 327, Mouse5 = 328, Mouse6 = 329,
+        Mouse0 = 323,
     }
 
     /// <summary>
     /// Held keys and buttons as the host set them; "Down" means held now but not at the previous
-    /// EndFrame, "Up" the reverse. Mouse buttons are the keys Mouse0..Mouse6.
+    /// EndFrame. Mouse buttons are the keys Mouse0..Mouse6.
     /// </summary>
     public static class Input
     {
@@ -60,10 +42,8 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !heldLastFrame.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !held.Contains(key) && heldLastFrame.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(MouseKey(button));
         public static bool GetMouseButtonDown(int button) => GetKeyDown(MouseKey(button));
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(MouseKey(button));
 
         /// <summary>-1, 0 or 1 from the keyboard: "Horizontal" is A/D and the side arrows, "Vertical" W/S and up/down.</summary>
         public static float GetAxisRaw(string axisName)

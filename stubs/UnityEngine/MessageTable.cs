@@ -48,8 +48,6 @@ namespace UnityEngine
             }
         }
 
-        internal static bool Has(MonoBehaviour target, string message) => For(target.GetType()).Find(message) != null;
-
         private static MessageTable For(Type type)
         {
             if (!tables.TryGetValue(type, out MessageTable table))

@@ -70,7 +70,6 @@ namespace UnityEngine
         {
             var clone = new GameObject(source.name, false, null, source.transform.GetType());
             clone.layer = source.layer;
-            clone.tag = source.tag;
             clone.SetActiveSilently(source.activeSelf);
             map[source] = clone;
             map[source.transform] = clone.transform;

@@ -15,24 +15,17 @@ namespace UnityEngine
     public enum CollisionDetectionMode2D
     {
         Discrete = 0,
-        Continuous = 1,
     }
 
     public enum RigidbodyInterpolation2D
     {
         None = 0,
-        Interpolate = 1,
-        Extrapolate = 2,
     }
 
     public class PhysicsMaterial2D : Object
     {
         [SerializeField] private float m_Friction = 0.4f;
         [SerializeField] private float m_Bounciness;
-
-        public PhysicsMaterial2D()
-        {
-        }
 
         public PhysicsMaterial2D(string name)
         {
@@ -101,26 +94,16 @@ namespace UnityEngine
     public abstract class Collider2D : Behaviour
     {
         [SerializeField] private bool m_IsTrigger;
-        [SerializeField] private Vector2 m_Offset;
         [SerializeField] private PhysicsMaterial2D m_Material;
 
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
-        public Vector2 offset { get => m_Offset; set => m_Offset = value; }
         public PhysicsMaterial2D sharedMaterial { get => m_Material; set => m_Material = value; }
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
 
         public abstract Bounds bounds { get; }
 
-        /// <summary>World centre: transform position plus the offset scaled by the transform.</summary>
-        internal Vector2 WorldCenter
-        {
-            get
-            {
-                Vector3 scale = transform.lossyScale;
-                Vector3 p = transform.position;
-                return new Vector2(p.x + m_Offset.x * scale.x, p.y + m_Offset.y * scale.y);
-            }
-        }
+        /// <summary>World centre: the transform's position (no caller sets an offset).</summary>
+        internal Vector2 WorldCenter => transform.position;
 
         public abstract Vector2 ClosestPoint(Vector2 position);
 
@@ -243,18 +226,11 @@ namespace UnityEngine
     {
         internal Collision2D(Collider2D self, Collider2D other)
         {
-            otherCollider = self;
             collider = other;
         }
 
         /// <summary>The other object's collider.</summary>
         public Collider2D collider { get; }
-
-        /// <summary>This object's own collider.</summary>
-        public Collider2D otherCollider { get; }
-
-        /// <summary>The other collider's object.</summary>
-        public GameObject gameObject => collider.gameObject;
     }
 
     public static class Physics2D

@@ -8,7 +8,6 @@ namespace UnityEngine
     public class Sprite : Object
     {
         [SerializeField] private Vector2 m_Size;
-        [SerializeField] private float m_PixelsPerUnit = 100f;
 
         private Sprite()
         {
@@ -24,9 +23,6 @@ namespace UnityEngine
 
         /// <summary>Local bounds centred on the pivot (the sprite's centre).</summary>
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(m_Size.x, m_Size.y, 0f));
-
-        /// <summary>Area in pixels of the (imaginary) texture.</summary>
-        public Rect rect => new Rect(0f, 0f, m_Size.x * m_PixelsPerUnit, m_Size.y * m_PixelsPerUnit);
     }
 
     public class Renderer : Component
@@ -44,12 +40,10 @@ namespace UnityEngine
     {
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Color m_Color = Color.white;
-        [SerializeField] private bool m_FlipX;
         [SerializeField] private bool m_FlipY;
 
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Color color { get => m_Color; set => m_Color = value; }
-        public bool flipX { get => m_FlipX; set => m_FlipX = value; }
         public bool flipY { get => m_FlipY; set => m_FlipY = value; }
 
         /// <summary>Sprite size times the absolute world scale, at the transform position.</summary>
@@ -69,21 +63,18 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; }
 
         /// <summary>Host: the size ScreenToWorldPoint and the UI use.</summary>
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
     }
 
     /// <summary>Orthographic camera looking down -z at its transform position (rotation ignored).</summary>
     public class Camera : Behaviour
     {
-        [SerializeField] private bool m_Orthographic = true;
         [SerializeField] private float m_OrthographicSize = 5f;
 
         /// <summary>First live, enabled camera on an active object.</summary>
@@ -99,7 +90,6 @@ namespace UnityEngine
             }
         }
 
-        public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
 
         // World units per screen pixel: the view is 2 * orthographicSize high.
@@ -129,29 +119,17 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2,
-    }
-
+    /// <summary>A screen-space overlay canvas, which has no camera.</summary>
     public class Canvas : Behaviour
     {
-        [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
-        [SerializeField] private Camera m_Camera;
-
-        public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
-        public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
+        public Camera worldCamera => null;
     }
 
     public class CanvasGroup : Behaviour
     {
-        [SerializeField] private float m_Alpha = 1f;
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private bool m_BlocksRaycasts = true;
 
-        public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
     }
@@ -162,10 +140,6 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
 
         public static void DrawLine(Vector3 from, Vector3 to)
-        {
-        }
-
-        public static void DrawWireSphere(Vector3 center, float radius)
         {
         }
     }

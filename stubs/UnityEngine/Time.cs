@@ -24,8 +24,6 @@ namespace UnityEngine
 
         public static float unscaledTime => (float)unscaledTimeAsDouble;
 
-        public static float unscaledDeltaTime { get; private set; }
-
         public static float fixedDeltaTime { get; set; } = DefaultFixedDeltaTime;
 
         public static int frameCount { get; private set; }
@@ -38,7 +36,6 @@ namespace UnityEngine
 
         internal static void BeginFrame(float dt)
         {
-            unscaledDeltaTime = dt;
             unscaledTimeAsDouble += dt;
             scaledDeltaTime = dt * timeScaleValue;
             timeAsDouble += scaledDeltaTime;
@@ -51,7 +48,6 @@ namespace UnityEngine
             unscaledTimeAsDouble = 0;
             fixedAccumulator = 0;
             scaledDeltaTime = 0f;
-            unscaledDeltaTime = 0f;
             timeScaleValue = 1f;
             fixedDeltaTime = DefaultFixedDeltaTime;
             frameCount = 0;

@@ -49,34 +49,20 @@ namespace UnityEngine
         public Vector3 eulerAngles
         {
             get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get => m_LocalRotation.eulerAngles;
-            set => m_LocalRotation = Quaternion.Euler(value);
         }
 
         /// <summary>Product of the scales up the hierarchy (rotation ignored, as Unity's approximation does for 2D).</summary>
         public Vector3 lossyScale =>
             parentTransform == null ? m_LocalScale : Multiply(parentTransform.lossyScale, m_LocalScale);
 
-        public Vector3 right => rotation * Vector3.right;
-
-        public Vector3 up => rotation * Vector3.up;
-
         public Transform parent
         {
             get => parentTransform;
-            set => SetParent(value, true);
         }
 
         public int childCount => children.Count;
 
         public Transform GetChild(int index) => children[index];
-
-        public void SetParent(Transform parent) => SetParent(parent, true);
 
         /// <summary>With <paramref name="worldPositionStays"/> the world pose is kept, otherwise the local values.</summary>
         public void SetParent(Transform parent, bool worldPositionStays)

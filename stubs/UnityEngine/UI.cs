@@ -81,11 +81,9 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current { get; set; }
 
-        private GameObject selected;
-
-        public GameObject currentSelectedGameObject => selected;
-
-        public void SetSelectedGameObject(GameObject selected) => this.selected = selected;
+        public void SetSelectedGameObject(GameObject selected)
+        {
+        }
 
         private void OnEnable()
         {
@@ -102,10 +100,7 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem)
         {
-            this.eventSystem = eventSystem;
         }
-
-        public EventSystem eventSystem { get; }
     }
 
     public class PointerEventData : BaseEventData
@@ -114,7 +109,6 @@ namespace UnityEngine.EventSystems
         {
             Left = 0,
             Right = 1,
-            Middle = 2,
         }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
@@ -143,23 +137,18 @@ namespace UnityEngine.UI
         {
             Simple = 0,
             Sliced = 1,
-            Tiled = 2,
             Filled = 3,
         }
 
         public enum FillMethod
         {
             Horizontal = 0,
-            Vertical = 1,
-            Radial90 = 2,
-            Radial180 = 3,
             Radial360 = 4,
         }
 
         public enum OriginHorizontal
         {
             Left = 0,
-            Right = 1,
         }
 
         [SerializeField] private Sprite m_Sprite;
@@ -187,20 +176,18 @@ namespace UnityEngine.UI
         [SerializeField] private string m_SelectedTrigger = "Selected";
         [SerializeField] private string m_DisabledTrigger = "Disabled";
 
-        public string normalTrigger { get => m_NormalTrigger; set => m_NormalTrigger = value; }
-        public string highlightedTrigger { get => m_HighlightedTrigger; set => m_HighlightedTrigger = value; }
-        public string pressedTrigger { get => m_PressedTrigger; set => m_PressedTrigger = value; }
-        public string selectedTrigger { get => m_SelectedTrigger; set => m_SelectedTrigger = value; }
-        public string disabledTrigger { get => m_DisabledTrigger; set => m_DisabledTrigger = value; }
+        public string normalTrigger => m_NormalTrigger;
+        public string highlightedTrigger => m_HighlightedTrigger;
+        public string pressedTrigger => m_PressedTrigger;
+        public string selectedTrigger => m_SelectedTrigger;
+        public string disabledTrigger => m_DisabledTrigger;
     }
 
     public class Selectable : UIBehaviour
     {
         public enum Transition
         {
-            None = 0,
             ColorTint = 1,
-            SpriteSwap = 2,
             Animation = 3,
         }
 
@@ -211,8 +198,8 @@ namespace UnityEngine.UI
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public Transition transition { get => m_Transition; set => m_Transition = value; }
-        public AnimationTriggers animationTriggers { get => m_AnimationTriggers; set => m_AnimationTriggers = value; }
+        public Transition transition => m_Transition;
+        public AnimationTriggers animationTriggers => m_AnimationTriggers;
     }
 
     public class Button : Selectable
@@ -224,7 +211,7 @@ namespace UnityEngine.UI
 
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        public ButtonClickedEvent onClick => m_OnClick;
     }
 }
 
