@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -69,8 +70,8 @@ public class ExperienceCollector : MonoBehaviour
             : basePickupRadius;
 
         MagnetizeNearbyOrbs(center, radius);
-        MoveExperienceOrbs(center);
-        MoveHealthOrbs(center);
+        MoveOrbs(magnetizedOrbs, center, orb => orb.Collect(playerExperience));
+        MoveOrbs(magnetizedHealthOrbs, center, orb => orb.Collect(player));
     }
 
     private void MagnetizeNearbyOrbs(Vector2 center, float radius)
@@ -90,16 +91,19 @@ public class ExperienceCollector : MonoBehaviour
         }
     }
 
-    private void MoveExperienceOrbs(Vector2 target)
+    /// <summary>
+    /// Both kinds of orb are pulled the same way; only what collects them differs.
+    /// </summary>
+    private void MoveOrbs<T>(List<T> orbs, Vector2 target, Action<T> collect) where T : MonoBehaviour
     {
         // Backwards so RemoveAt does not skip entries.
-        for (int i = magnetizedOrbs.Count - 1; i >= 0; i--)
+        for (int i = orbs.Count - 1; i >= 0; i--)
         {
-            ExperienceOrb orb = magnetizedOrbs[i];
+            T orb = orbs[i];
             // An orb released to the pool or destroyed by something else meanwhile is dropped.
             if (orb == null || !orb.gameObject.activeInHierarchy)
             {
-                magnetizedOrbs.RemoveAt(i);
+                orbs.RemoveAt(i);
                 continue;
             }
 
@@ -108,30 +112,9 @@ public class ExperienceCollector : MonoBehaviour
                 continue;
             }
 
-            // Removed before Collect, since collecting releases the orb to the pool.
-            magnetizedOrbs.RemoveAt(i);
-            orb.Collect(playerExperience);
-        }
-    }
-
-    private void MoveHealthOrbs(Vector2 target)
-    {
-        for (int i = magnetizedHealthOrbs.Count - 1; i >= 0; i--)
-        {
-            HealthOrb orb = magnetizedHealthOrbs[i];
-            if (orb == null || !orb.gameObject.activeInHierarchy)
-            {
-                magnetizedHealthOrbs.RemoveAt(i);
-                continue;
-            }
-
-            if (!MoveTowardTarget(orb.transform, target))
-            {
-                continue;
-            }
-
-            magnetizedHealthOrbs.RemoveAt(i);
-            orb.Collect(player);
+            // Removed before collecting, since collecting releases the orb to the pool.
+            orbs.RemoveAt(i);
+            collect(orb);
         }
     }
 
