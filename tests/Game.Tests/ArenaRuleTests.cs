@@ -114,6 +114,26 @@ public class ArenaRuleTests
     }
 
     [Fact]
+    public void EnemySpawner_PicksEntriesByTheirWeights()
+    {
+        Load();
+        SturdyPlayer();
+        var spawner = Find<EnemySpawner>();
+        var entries = Host.Get<EnemySpawner.EnemySpawnEntry[]>(spawner, "spawnEntries");
+        // Bombs that do not explode, so every spawn stays countable.
+        Host.Set(entries[1].EnemyData, "isExplosive", false);
+        Host.Set(entries[1], "unlockDelayAfterRespawn", 0f);
+        Host.Set(spawner, "maxEnemies", 200);
+        Host.Set(Host.Get<EnemySpawner.SpawnMinuteProfile[]>(spawner, "minuteProfiles")[0], "waveDuration", 60f);
+        Run(36f);
+        var walkers = FindAll<EnemyController>().Count(e => e.name == "WalkerEnemy(Clone)");
+        var bombs = FindAll<EnemyController>().Count(e => e.name == "BombEnemy(Clone)");
+        // Weights 3 and 1: about three walkers to each bomb over some 60 spawns.
+        Assert.InRange(walkers + bombs, 55, 62);
+        Assert.InRange(walkers / (float)bombs, 2f, 4.5f);
+    }
+
+    [Fact]
     public void LevelController_TheLastLifeLoadsTheMenu_AndADeathAfterTheWinIsIgnored()
     {
         Load();
