@@ -261,8 +261,9 @@ public class EnemySpawner : MonoBehaviour
         }
 
         enemyController.Initialize(selectedEntry.EnemyData, player, selectedEntry.EnemyPrefab, enemyPathfinder);
-        // The handler unsubscribes itself in HandleEnemyDied, so a reused pooled enemy is not
-        // subscribed twice.
+        // ForceDespawn returns enemies to the pool without raising Died, so a reused pooled enemy
+        // can still hold the handler; removing it first keeps each death counted once.
+        enemyController.Died -= HandleEnemyDied;
         enemyController.Died += HandleEnemyDied;
         activeEnemyCount++;
     }
@@ -384,8 +385,7 @@ public class EnemySpawner : MonoBehaviour
     private void HandleEnemyDied(EnemyController enemy)
     {
         enemy.Died -= HandleEnemyDied;
-        // Clamped at zero because ClearAllEnemies can reset the count while enemies are still
-        // subscribed.
+        // Clamped at zero so a stray death can never leave the count negative.
         activeEnemyCount = Mathf.Max(0, activeEnemyCount - 1);
         playerPerks?.RegisterEnemyKill();
 

@@ -8,7 +8,7 @@ public static class GameplayPause
 {
     private static readonly HashSet<Animator> pausedAnimators = new HashSet<Animator>();
     /// <summary>
-    /// Speed held at pause time, kept until the animator is unregistered.
+    /// Speed held at the start of the latest pause, kept until the animator is unregistered.
     /// </summary>
     private static readonly Dictionary<Animator, float> animatorSpeeds = new Dictionary<Animator, float>();
 
@@ -59,9 +59,9 @@ public static class GameplayPause
     private static void ApplyPause(Animator animator)
     {
         if (animator == null) return;
-        // Only the first pause saves a speed, and a speed of 0 is saved as 1 so resuming cannot
-        // leave it stopped.
-        if (!animatorSpeeds.ContainsKey(animator)) animatorSpeeds[animator] = animator.speed > 0f ? animator.speed : 1f;
+        // Each pause saves the speed it began with, and a speed of 0 is saved as 1 so resuming
+        // cannot leave it stopped.
+        animatorSpeeds[animator] = animator.speed > 0f ? animator.speed : 1f;
         animator.speed = 0f;
     }
 

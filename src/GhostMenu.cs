@@ -32,14 +32,19 @@ public class GhostMenu : MonoBehaviour, IPointerClickHandler
     public float CurrentSpeed => moveSpeed;
     public bool IsDying => isdieing;
 
+    void Awake()
+    {
+        // Saved once, before GhostManager can set the difficulty of a ghost made this frame, so
+        // SetDifficulty scales from the base speed rather than compounding.
+        originalSpeed = moveSpeed;
+    }
+
     void Start()
     {
         rectTransform = GetComponent<RectTransform>();
         canvas = GetComponentInParent<Canvas>();
         RectTransform canvasRect = canvas.GetComponent<RectTransform>();
         canvasSize = canvasRect.rect.size;
-        // Saved once so SetDifficulty scales from the base speed rather than compounding.
-        originalSpeed = moveSpeed;
         direction = Random.insideUnitCircle.normalized;
         changeTimer = Random.Range(minDirectionChangeTime, maxDirectionChangeTime);
     }

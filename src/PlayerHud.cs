@@ -9,6 +9,11 @@ using UnityEngine.UI;
 /// </summary>
 public class PlayerHud : MonoBehaviour
 {
+    /// <summary>
+    /// Float error that health loses before rounding up: 100 × 1.2 gives 120.00001, not 120.
+    /// </summary>
+    private const float HealthRoundingSlack = 0.001f;
+
     [SerializeField] private PlayerController player;
     [SerializeField] private PlayerExperience playerExperience;
     [SerializeField] private WeaponController weapon;
@@ -66,9 +71,9 @@ public class PlayerHud : MonoBehaviour
         }
 
         // Rounded up so a fractional remainder such as 0.3 health shows as 1 rather than 0 while
-        // the player is alive.
-        var currentHealth = Mathf.CeilToInt(player.CurrentHealth);
-        var maxHealth = Mathf.CeilToInt(player.MaxHealth);
+        // the player is alive, while a percent perk's float error does not add a point.
+        var currentHealth = Mathf.CeilToInt(player.CurrentHealth - HealthRoundingSlack);
+        var maxHealth = Mathf.CeilToInt(player.MaxHealth - HealthRoundingSlack);
 
         if (healthText != null)
         {

@@ -152,6 +152,7 @@ public class PlayerPerks : MonoBehaviour
 
         shatteredBalanceKillCounter = 0;
         ApplyRandomPenalty(ShatteredBalanceDuration, zeroesStat: true);
+        PerksChanged?.Invoke();
     }
 
     private void Update()

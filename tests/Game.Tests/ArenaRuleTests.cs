@@ -134,6 +134,32 @@ public class ArenaRuleTests
     }
 
     [Fact]
+    public void EnemySpawner_CountsEachDeathOnce_AndHoldsTheCapWithReusedEnemies()
+    {
+        Load();
+        var player = SturdyPlayer();
+        var spawner = Find<EnemySpawner>();
+        Host.Set(Host.Get<EnemySpawner.EnemySpawnEntry[]>(spawner, "spawnEntries")[1], "spawnWeight", 0f);
+        // No orbs picked up, so no perk panel pauses the spawner.
+        player.GetComponent<ExperienceCollector>().enabled = false;
+        Run(10f);
+        // As a respawn does: the pooled enemies come back without raising Died.
+        spawner.ClearAllEnemies();
+        Run(30f);
+        var stats = player.GetComponent<PlayerRunStats>();
+        var kills = stats.KillCount;
+        foreach (var enemy in FindAll<EnemyController>().Take(6))
+        {
+            enemy.TakeDamage(1000f);
+        }
+
+        Run(1f);
+        Assert.Equal(kills + 6, stats.KillCount);
+        Run(20f);
+        Assert.Equal(12, FindAll<EnemyController>().Length);
+    }
+
+    [Fact]
     public void LevelController_TheLastLifeLoadsTheMenu_AndADeathAfterTheWinIsIgnored()
     {
         Load();

@@ -114,6 +114,19 @@ public class GhostRuleTests
         Assert.Same(sprites.upWalk[0], image.sprite);
     }
 
+    [Fact]
+    public void GhostMenu_AGhostMadeInTheFrameOfADeathTakesTheDifficultyFromItsBaseSpeed()
+    {
+        Load("Menu");
+        Assert.True(RunUntil(() => FindAll<GhostMenu>().Length == 2, 2f));
+        var manager = Find<GhostManager>();
+        var newest = FindAll<GhostMenu>().Last();
+        FindAll<GhostMenu>().First().OnDieAnimationComplete();
+        Run(0.1f);
+        var baseSpeed = manager.ghostPrefab.GetComponent<GhostMenu>().moveSpeed;
+        Assert.Equal(baseSpeed * (1f + 2f / manager.initialGhostCount), newest.CurrentSpeed, 3);
+    }
+
     private static GhostRecording Recording(float duration)
     {
         var recording = new GhostRecording { duration = duration };

@@ -172,5 +172,52 @@ public class PerkRuleTests
         GameplayPause.SetActive(false);
     }
 
+    [Fact]
+    public void GameplayPause_ResumesEachPauseAtTheSpeedItBeganWith()
+    {
+        Host.Reset();
+        GameplayPause.SetActive(false);
+        var animator = new GameObject("Walker", typeof(Animator)).GetComponent<Animator>();
+        GameplayPause.RegisterAnimator(animator);
+        GameplayPause.SetActive(true);
+        GameplayPause.SetActive(false);
+        animator.speed = 1.25f;
+        GameplayPause.SetActive(true);
+        GameplayPause.SetActive(false);
+        Assert.Equal(1.25f, animator.speed);
+    }
+
+    [Fact]
+    public void PlayerHud_ShowsAPerkRaisedMaximumWhole_AndAFractionLeftAsOne()
+    {
+        Load();
+        StopSpawner();
+        var player = Find<PlayerController>();
+        var healthText = Host.Get<TMPro.TMP_Text>(Find<PlayerHud>(), "healthText");
+        player.GetComponent<PlayerPerks>().AddPerk(Perk("Vitality"));
+        Run(0.1f);
+        Assert.Equal("120/120", healthText.text);
+        player.TakeDamage(119.7f);
+        Run(0.1f);
+        Assert.Equal("1/120", healthText.text);
+    }
+
+    [Fact]
+    public void PlayerPerks_AShatterPenaltyReachesThePlayersHealth()
+    {
+        Load();
+        StopSpawner();
+        var player = Find<PlayerController>();
+        var perks = player.GetComponent<PlayerPerks>();
+        perks.AddPerk(Perk("Shatter"));
+        for (var kill = 0; kill < 500 && player.MaxHealth >= 100f; kill++)
+        {
+            perks.RegisterEnemyKill();
+        }
+
+        Assert.Equal(10f, player.MaxHealth, 3);
+        Assert.Equal(10f, player.CurrentHealth, 3);
+    }
+
     private static IEnumerable<PerkStatType> AllStats() => (PerkStatType[])System.Enum.GetValues(typeof(PerkStatType));
 }
