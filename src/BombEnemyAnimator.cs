@@ -162,8 +162,10 @@ public class BombEnemyAnimator : MonoBehaviour
 
         isExploding = true;
         // Velocity is zeroed here, and Update stops driving locomotion while exploding, so the
-        // explosion clip stays in place.
+        // explosion clip stays in place. The walk's speed is dropped, so the clip lasts the
+        // duration reported.
         rb.linearVelocity = Vector2.zero;
+        animator.speed = 1f;
         PlayState("Explosion");
         return true;
     }

@@ -715,10 +715,13 @@ public class EnemyController : MonoBehaviour
             IsPlayerInExplosionRadius(center, radius))
             playerController.TakeDamage(enemyData.ExplosionDamage);
 
-        for (int i = 0; i < activeEnemies.Count; i++)
+        // A copy is walked: a victim released to the pool leaves activeEnemies at once, which
+        // would shift the next enemy past the loop. Released victims are then skipped as inactive.
+        EnemyController[] targets = activeEnemies.ToArray();
+        for (int i = 0; i < targets.Length; i++)
         {
-            EnemyController other = activeEnemies[i];
-            if (other == null || other == this || other.isDying)
+            EnemyController other = targets[i];
+            if (other == null || other == this || other.isDying || !other.isActiveAndEnabled)
                 continue;
 
             if ((other.rb.position - center).sqrMagnitude > radiusSqr)

@@ -76,9 +76,11 @@ public class ExperienceOrb : MonoBehaviour
     public void ReleaseToPool()
     {
         // An orb with no source prefab was never handed out by the pool, so it is destroyed
-        // instead.
+        // instead. Destroy waits for the frame's end, so the orb is disabled first and leaves the
+        // active list at once, as a pool release does.
         if (sourcePrefab == null)
         {
+            gameObject.SetActive(false);
             Destroy(gameObject);
             return;
         }

@@ -290,8 +290,10 @@ public class GhostController : MonoBehaviour
         Transform body = bodyTransform != null ? bodyTransform : transform;
         body.position = Vector2.Lerp(from.position, to.position, t);
 
+        // A ghost with no weapon pivot still walks and faces as recorded.
         if (weaponPivot == null)
         {
+            ApplyMovementAnimation(from, to, t);
             return;
         }
 

@@ -64,8 +64,11 @@ public class HealthOrb : MonoBehaviour
 
     public void ReleaseToPool()
     {
+        // Destroy waits for the frame's end, so an orb the pool never handed out is disabled first
+        // and leaves the active list at once, as a pool release does.
         if (sourcePrefab == null)
         {
+            gameObject.SetActive(false);
             Destroy(gameObject);
             return;
         }

@@ -40,14 +40,14 @@ public class PlayerHud : MonoBehaviour
 
     private void Awake()
     {
-        // "is null" tests the C# reference, not Unity's destroyed-object check, so only a bar
-        // never assigned in the inspector is generated.
-        if (healthFillImage is null)
+        // Unity's null test is used, because in the editor an unassigned field holds a placeholder
+        // object rather than a C# null, so a bar not assigned in the inspector is generated.
+        if (healthFillImage == null)
         {
             healthFillImage = CreateFillBar(healthText, "HealthBarFill", healthFillColor);
         }
 
-        if (magazineFillImage is null)
+        if (magazineFillImage == null)
         {
             magazineFillImage = CreateFillBar(ammoText, "MagazineBarFill", magazineFillColor);
         }

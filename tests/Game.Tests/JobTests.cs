@@ -26,6 +26,9 @@ public class JobTests
         player.GetComponent<PlayerPerks>().AddPerk(Perk("Swift"));
         player.GetComponent<PlayerExperience>().AddExperience(30);
         player.transform.position = new Vector3(5f, 5f, 0f);
+        // Orbs placed in the scene, which no pool handed out, are cleared with the rest.
+        Object.Instantiate(TestEnemyData().ExperienceOrbPrefab, new Vector3(-20f, -20f, 0f), Quaternion.identity);
+        Object.Instantiate(TestEnemyData().HealthOrbPrefab, new Vector3(-20f, -20f, 0f), Quaternion.identity);
 
         player.TakeDamage(1000f);
         Assert.True(RunUntil(() => !player.IsDead, 2f));
@@ -33,6 +36,7 @@ public class JobTests
         Assert.Equal(Find<PlayerSpawnPoints>().SessionSpawnPosition, player.transform.position);
         Assert.Empty(FindAll<EnemyController>());
         Assert.Equal(0, ExperienceOrb.ActiveCount);
+        Assert.Equal(0, ActiveCount("HealthOrb(Clone)"));
         Assert.Equal(0, player.GetComponent<PlayerExperience>().CurrentLevelXp);
         Assert.Empty(player.GetComponent<PlayerPerks>().AcquiredPerks);
         Assert.True(zone.ElapsedTime < 0.1f);
@@ -198,9 +202,18 @@ public class JobTests
         var walker = SpawnEnemy(0, at + new Vector2(0.5f, 1.5f));
         var otherBomb = SpawnEnemy(1, at + new Vector2(2.3f, 0f));
         var farWalker = SpawnEnemy(0, at + new Vector2(5f, 0f));
+        // Bomb bodies with the walker's data: no blast of their own and no death animation, so the
+        // blast releases each at once.
+        var victims = new[] { SpawnEnemy(1, at + new Vector2(0.5f, -1.5f)), SpawnEnemy(1, at + new Vector2(0.2f, -1.5f)) };
+        foreach (var victim in victims)
+        {
+            Host.Set(victim, "enemyData", TestEnemyData());
+        }
+
         Run(0.05f);
 
         Assert.True(bomb.GetComponent<BombEnemyAnimator>().IsExploding);
+        Assert.All(victims, victim => Assert.False(victim.gameObject.activeSelf));
         Assert.True(otherBomb.GetComponent<BombEnemyAnimator>().IsExploding);
         Assert.True(player.CurrentHealth <= player.MaxHealth - 25f);
         Assert.True(walker.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Death"));
@@ -208,6 +221,11 @@ public class JobTests
         Run(1f);
         Assert.False(bomb.gameObject.activeSelf);
         Assert.False(otherBomb.gameObject.activeSelf);
+
+        // A bomb that walks into the player plays its explosion at normal speed, not its walk's.
+        var walkingBomb = SpawnEnemy(1, at + new Vector2(0f, 3f));
+        Assert.True(RunUntil(() => walkingBomb.GetComponent<BombEnemyAnimator>().IsExploding, 2f));
+        Assert.Equal(1f, walkingBomb.GetComponent<Animator>().speed);
     }
 
     [Fact]
