@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public static class GameplayPause
 {
-    private static readonly HashSet<Animator> pausedAnimators = new HashSet<Animator>();
+    private static readonly HashSet<Animator> registeredAnimators = new HashSet<Animator>();
     /// <summary>
     /// Speed held at the start of the latest pause, kept until the animator is unregistered.
     /// </summary>
@@ -21,7 +21,7 @@ public static class GameplayPause
     {
         if (animator == null) return;
 
-        pausedAnimators.Add(animator);
+        registeredAnimators.Add(animator);
         // An animator registered mid-pause stops at once instead of waiting for the next toggle.
         if (IsActive) ApplyPause(animator);
     }
@@ -36,7 +36,7 @@ public static class GameplayPause
         // Restores speed before the saved value is deleted; this runs even if the animator was
         // never paused, which sets speed to 1.
         ResumeAnimator(animator);
-        pausedAnimators.Remove(animator);
+        registeredAnimators.Remove(animator);
         animatorSpeeds.Remove(animator);
     }
 
@@ -49,7 +49,7 @@ public static class GameplayPause
         // 0.
         if (IsActive == active) return;
         IsActive = active;
-        foreach (Animator animator in pausedAnimators)
+        foreach (Animator animator in registeredAnimators)
         {
             if (active) ApplyPause(animator);
             else ResumeAnimator(animator);

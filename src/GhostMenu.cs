@@ -26,11 +26,11 @@ public class GhostMenu : MonoBehaviour, IPointerClickHandler
     private Vector2 canvasSize;
     private float originalSpeed;
 
-    private bool isdieing = false;
+    private bool isDying = false;
 
     public Vector2 MoveDirection => direction;
     public float CurrentSpeed => moveSpeed;
-    public bool IsDying => isdieing;
+    public bool IsDying => isDying;
 
     void Awake()
     {
@@ -51,7 +51,7 @@ public class GhostMenu : MonoBehaviour, IPointerClickHandler
 
     void Update()
     {
-        if (isdieing) return;
+        if (isDying) return;
 
         // конвертируем позицию курсора в локальные координаты канваса
         Vector2 mousePos;
@@ -129,9 +129,9 @@ public class GhostMenu : MonoBehaviour, IPointerClickHandler
     public void OnPointerClick(PointerEventData eventData)
     {
         // Clicks during the death animation are ignored so one ghost is never counted twice.
-        if (!isdieing)
+        if (!isDying)
         {
-            isdieing = true;
+            isDying = true;
             // Movement stops here; the animation must call OnDieAnimationComplete to report the
             // death and remove the ghost.
             animator.SetTrigger("Die");

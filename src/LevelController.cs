@@ -32,7 +32,7 @@ public class LevelController : MonoBehaviour
     private Coroutine ghostSpawnRoutine;
     private int remainingLives;
     private bool hasWon;
-    private bool isRestarting;
+    private bool isReturningToMenu;
 
     public int RemainingLives => remainingLives;
     public int MaxLives => maxLives;
@@ -40,7 +40,7 @@ public class LevelController : MonoBehaviour
     /// Once true, death and timer callbacks are ignored, so a death during the win freeze or menu
     /// load does nothing.
     /// </summary>
-    public bool IsRoundEnded => hasWon || isRestarting;
+    public bool IsRoundEnded => hasWon || isReturningToMenu;
 
     private void Awake()
     {
@@ -153,12 +153,12 @@ public class LevelController : MonoBehaviour
 
     private void GoToMenu()
     {
-        if (isRestarting)
+        if (isReturningToMenu)
         {
             return;
         }
 
-        isRestarting = true;
+        isReturningToMenu = true;
         SceneTransition.LoadMenu();
     }
 

@@ -178,7 +178,7 @@ public class PlayerHud : MonoBehaviour
         }
 
         // Uses Unity's built-in UI sprite so the generated bar needs no project asset.
-        var background = (Sprite)Resources.GetBuiltinResource(typeof(Sprite), "UI/Skin/UISprite.psd");
+        var barSprite = (Sprite)Resources.GetBuiltinResource(typeof(Sprite), "UI/Skin/UISprite.psd");
 
         var container = new GameObject(fillObjectName + "Container", typeof(RectTransform), typeof(Image));
         var containerRect = container.GetComponent<RectTransform>();
@@ -195,7 +195,7 @@ public class PlayerHud : MonoBehaviour
         containerRect.sizeDelta = new Vector2(labelRect.sizeDelta.x * 0.92f, 28f);
 
         var containerImage = container.GetComponent<Image>();
-        containerImage.sprite = background;
+        containerImage.sprite = barSprite;
         containerImage.type = Image.Type.Sliced;
         containerImage.color = new Color(0f, 0f, 0f, 0.55f);
         // Raycasts off so the generated bars never catch clicks meant for other UI.
@@ -212,7 +212,7 @@ public class PlayerHud : MonoBehaviour
         fillRect.offsetMax = new Vector2(-4f, -4f);
 
         var fillImage = fillObject.GetComponent<Image>();
-        fillImage.sprite = background;
+        fillImage.sprite = barSprite;
         fillImage.type = Image.Type.Filled;
         fillImage.fillMethod = Image.FillMethod.Horizontal;
         fillImage.fillOrigin = (int)Image.OriginHorizontal.Left;
