@@ -408,14 +408,12 @@ public class EnemySpawner : MonoBehaviour
             return;
         }
 
-        Transform target = player;
-
-        if (target == null)
+        if (player == null)
         {
             return;
         }
 
-        Vector3 center = target.position;
+        Vector3 center = player.position;
         center.z = 0f;
 
         // Uses the min and max so the rings draw correctly even if the two distances are swapped

@@ -297,9 +297,7 @@ public class GhostController : MonoBehaviour
             return;
         }
 
-        float angleA = from.weaponAngle;
-        float angleB = to.weaponAngle;
-        float angle = Mathf.LerpAngle(angleA, angleB, t);
+        float angle = Mathf.LerpAngle(from.weaponAngle, to.weaponAngle, t);
         weaponPivot.rotation = Quaternion.Euler(0f, 0f, angle);
 
         if (weaponSpriteRenderer != null)

@@ -34,7 +34,7 @@ public class GhostManager : MonoBehaviour
         float totalInitial = initialGhostCount;
 
         // progress = 1 когда убиты все, 0 когда все живы
-        float progress = 1f - (float)aliveCount / totalInitial;
+        float progress = 1f - aliveCount / totalInitial;
 
         // speed: 1 → 3 (убили всех)
         float speedMult = 1f + progress * 2f;

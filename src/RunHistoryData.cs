@@ -46,7 +46,7 @@ public struct GhostFrame
 	public bool weaponFlipY;
 
 	/// <summary>
-	/// Stored as an int sign rather than a bool, letting facing be negative or positive.
+	/// The GhostMovementAnimator.Facing value (0 to 3), stored as an int.
 	/// </summary>
 	public int facing;
 

@@ -755,8 +755,7 @@ public class ZoneBoundaryController : MonoBehaviour
             return;
         }
 
-        Vector2 playerPos = player.transform.position;
-        if (IsInsideCurrentZone(playerPos))
+        if (IsInsideCurrentZone(player.transform.position))
         {
             return;
         }
